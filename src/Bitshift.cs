@@ -108,6 +108,7 @@ namespace Crypt
                     outputStream.Flush();
                 }
 
+                outputStream.Seek(0, SeekOrigin.Begin);
                 return outputStream;
             }
             catch { }
