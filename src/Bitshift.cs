@@ -22,7 +22,6 @@ namespace Crypt
             else if (byteToEncrypt == 31)
             {
                 // do nothing...
-                byteToEncrypt = byteToEncrypt;
             }
             else if (byteToEncrypt >= 16)
             {
@@ -46,7 +45,6 @@ namespace Crypt
             else if (byteToDecrypt == 31)
             {
                 // do nothing...
-                byteToDecrypt = byteToDecrypt;
             }
             else if (byteToDecrypt >= 16)
             {
