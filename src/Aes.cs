@@ -41,11 +41,11 @@ namespace Crypt
 
                 using (var cryptoTransform = RijndaelManaged.CreateDecryptor())
                 using (var memoryStream = new MemoryStream(bytes))
-                using (var encryptStream = new CryptoStream(memoryStream, cryptoTransform, CryptoStreamMode.Read))
+                using (var decryptStream = new CryptoStream(memoryStream, cryptoTransform, CryptoStreamMode.Read))
                 {
                     var decryptedBytes = new byte[inputStream.Length];
 
-                    return encryptStream.Read(decryptedBytes, 0, decryptedBytes.Length) > 0;
+                    return decryptStream.Read(decryptedBytes, 0, decryptedBytes.Length) > 0;
                 }
             }
             catch
