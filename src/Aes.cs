@@ -115,7 +115,7 @@ namespace Crypt
                 using (var decryptStream = new CryptoStream(inputStream, cryptoTransform, CryptoStreamMode.Read))
                 {
                     var bytes = new byte[inputStream.Length];
-                    var decryptedBytesCount = decryptStream.Read(bytes, 0, (int)inputStream.Length);
+                    var decryptedBytesCount = decryptStream.Read(bytes, 0, bytes.Length);
 
                     outputStream.Write(bytes, 0, decryptedBytesCount);
                 }
@@ -139,7 +139,7 @@ namespace Crypt
                     using (var decryptStream = new CryptoStream(inputStream, cryptoTransform, CryptoStreamMode.Read))
                     {
                         var bytes = new byte[inputStream.Length];
-                        var decryptedBytesCount = decryptStream.Read(bytes, 0, (int)inputStream.Length);
+                        var decryptedBytesCount = decryptStream.Read(bytes, 0, bytes.Length);
 
                         outputStream.Write(bytes, 0, decryptedBytesCount);
                         outputStream.Flush();
